@@ -1,0 +1,55 @@
+using System.Text.Json.Serialization;
+using System; 
+
+namespace PDV_Launcher.Service
+{
+    public class VersionInfo
+    {
+        // Propriedade para a versão que será lida do arquivo JSON remoto (UrlVersaoRemota).
+        public string? Version { get; set; }
+
+        // Propriedade para a URL de download do novo Launcher.
+        public string? Url { get; set; }
+
+        // Propriedade para o Checksum do novo Launcher (ex: SHA-256).
+        public string? Checksum { get; set; }
+        
+
+        // URL que aponta para o seu arquivo PdvFileManifest.json
+        public string? ManifestUrl { get; set; }
+    }
+
+    // Indica a pasta da versão atual publicada no servidor
+    public class MasterVersionInfo
+    {
+        public string? CurrentFolder { get; set; }
+    }
+
+    // Classe auxiliar para Version Utils (incluída aqui para contexto, mas geralmente em seu próprio arquivo/namespace)
+    public static class VersionUtils
+    {
+        // Realizar uma comparação de string igual
+        public static bool AreVersionsDifferent(string versionA, string versionB)
+        {
+            
+            // 1. Apenas prevenir null/vazio
+            if (string.IsNullOrWhiteSpace(versionA)) versionA = "0.0.0";
+            if (string.IsNullOrWhiteSpace(versionB)) versionB = "0.0.0";
+
+            // 2. Comparar as versões como string, ignorando maiúsculas/minúsculas.
+            return !string.Equals(versionA.Trim(), versionB.Trim(), StringComparison.OrdinalIgnoreCase);                              
+        }
+
+        // Checa se a versão remota é estritamente menor que a local
+        public static bool IsDowngrade(string localVersion, string remoteVersion)
+        {
+            if (string.IsNullOrWhiteSpace(localVersion)) return false;
+            if (string.IsNullOrWhiteSpace(remoteVersion)) return true;
+
+            // Retorna True se a ordem alfabética de 'remoteVersion' for menor que 'localVersion'
+            // Ex: "0.9.0" < "1.0.0" -> Remote < Local -> True (Downgrade)
+            // Ex: "1.0.1" < "1.0.0" -> False
+            return string.Compare(remoteVersion.Trim(), localVersion.Trim(), StringComparison.OrdinalIgnoreCase) < 0;
+        }
+    }
+}
