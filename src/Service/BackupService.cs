@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using PDV_Launcher.Service.Shared;
 
 namespace PDV_Launcher.Service
 {

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 
-namespace PDV_Launcher.Service
+namespace PDV_Launcher.Service.Shared
 {
     public static class LauncherLogger
     {

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using PDV_Launcher.Service.Shared;
 
 namespace PDV_Launcher.Service
 {

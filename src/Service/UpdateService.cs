@@ -7,6 +7,7 @@ using System.Security.Cryptography;
 using System.Text.Json;
 using System.Threading.Tasks;
 using System.Windows;
+using PDV_Launcher.Service.Shared;
 
 namespace PDV_Launcher.Service
 {
