@@ -13,6 +13,8 @@ public partial class App : Application
     private const int ATTACH_PARENT_PROCESS = -1;
 
     public const string LauncherMutexName = "Global\\PDV_NewSystem_Launcher_Mutex";
+    // Nome do aplicativo nos atalhos, no registro do Windows e na inicialização automática.
+    public const string NomeApp = "PDV GaldeLia";
     /// <summary>
     /// The mutex is kept in a field so it stays referenced while the launcher runs; a local would
     /// become unreachable after OnStartup.

@@ -24,6 +24,9 @@ namespace PDV_Launcher.Service
         private const string UpdaterExeName = "LauncherUpdater.exe"; 
         public Version CurrentLauncherVersion { get; }
 
+        // URL do PdvFileManifest.json, lida do arquivo de versão do Launcher por CheckForLauncherUpdate.
+        public string? UrlManifesto { get; private set; }
+
         public UpdateService()
         {
             UrlBaseLauncherUpdates = "https://aux.galdelia.example/endpoint_pdv/updates/LaucherVersions/";
@@ -50,6 +53,7 @@ namespace PDV_Launcher.Service
                 string urlDetalhes = $"{UrlBaseLauncherUpdates}{masterInfo.CurrentFolder}/LaucherVersions.json?cache={Guid.NewGuid()}";
                 string detalhesJson = await _httpClient.GetStringAsync(urlDetalhes);
                 var remoteVersionInfo = JsonSerializer.Deserialize<VersionInfo>(detalhesJson, jsonOptions);
+                UrlManifesto = remoteVersionInfo?.ManifestUrl;
 
                 if (remoteVersionInfo?.Version != null && remoteVersionInfo.Url != null)
                 {
