@@ -46,15 +46,33 @@ namespace PDV_Launcher.Service.PDV
             }
         }
 
+        // Apaga os atalhos da Área de Trabalho e do Menu Iniciar criados por CreateShortcutIfNeeded
+        public static void RemoverAtalhos(string shortcutName)
+        {
+            try
+            {
+                foreach (var pasta in new[] { Environment.SpecialFolder.DesktopDirectory, Environment.SpecialFolder.Programs })
+                {
+                    string caminhoAtalho = Path.Combine(Environment.GetFolderPath(pasta), shortcutName + ".lnk");
+                    if (File.Exists(caminhoAtalho))
+                    {
+                        File.Delete(caminhoAtalho);
+                        LauncherLogger.Log($"[Shortcut] Atalho removido: {caminhoAtalho}");
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                LauncherLogger.Log($"AVISO: Falha ao remover atalhos: {ex.Message}");
+            }
+        }
+
         // === REGISTRO: PAINEL DE CONTROLE (PARA APARECER NO "INSTALAR/DESINSTALAR PROGRAMA") ===
         public static void RegistrarDesinstaladorNoWindows(string nomeApp, string caminhoRaizApp, string caminhoExeLauncher, string versao)
         {
             try
             {
-                // Removing only spaces builds the subkey name. Two names that differ only by
-                // spaces map to the same key and overwrite each other.
-                string chaveApp = nomeApp.Replace(" ", ""); // Ex: PDVGaldeLia
-                string registroPath = $@"Software\Microsoft\Windows\CurrentVersion\Uninstall\{chaveApp}";
+                string registroPath = CaminhoChaveDesinstalador(nomeApp);
 
                 // Usa CurrentUser para não exigir admin e garantir que apareça na lista do usuário
                 using (RegistryKey? key = Registry.CurrentUser.CreateSubKey(registroPath))
@@ -83,6 +101,29 @@ namespace PDV_Launcher.Service.PDV
             {
                 LauncherLogger.Log($"[Registry] Erro ao registrar desinstalador: {ex.Message}");
             }
+        }
+
+        // Apaga a chave que RegistrarDesinstaladorNoWindows cria no "Instalar/Desinstalar Programa"
+        public static void RemoverDesinstaladorDoWindows(string nomeApp)
+        {
+            try
+            {
+                // false: uma chave ausente não é erro, então remover duas vezes é silencioso.
+                Registry.CurrentUser.DeleteSubKeyTree(CaminhoChaveDesinstalador(nomeApp), false);
+                LauncherLogger.Log("[Registry] Desinstalador removido do Windows.");
+            }
+            catch (Exception ex)
+            {
+                LauncherLogger.Log($"[Registry] Erro ao remover desinstalador: {ex.Message}");
+            }
+        }
+
+        private static string CaminhoChaveDesinstalador(string nomeApp)
+        {
+            // Removing only spaces builds the subkey name. Two names that differ only by
+            // spaces map to the same key and overwrite each other.
+            string chaveApp = nomeApp.Replace(" ", ""); // Ex: PDVGaldeLia
+            return $@"Software\Microsoft\Windows\CurrentVersion\Uninstall\{chaveApp}";
         }
 
         // === REGISTRO: INICIAR COM O WINDOWS ===
