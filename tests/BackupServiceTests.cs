@@ -38,8 +38,8 @@ public class BackupServiceTests
         Assert.Matches(@"^config_backup_\d{4}-\d{2}-\d{2}_\d{2}-\d{2}-\d{2}\.ini$", novoConfig);
 
         // The new copy and the six newest old ones stay; for config.ini, the new one and one old.
-        Assert.Equal(new[] { "antigo1", "antigo2", "antigo3", "antigo4", "antigo5", "antigo6" },
-            copiasBanco.Where(n => n != novoBanco).Select(n => n[20..^3]).Order());
+        Assert.Equal(Enumerable.Range(1, 6).Select(d => $"pdv_database_backup_antigo{d}.db").Append(novoBanco).Order(),
+            copiasBanco.Order());
         Assert.Equal(new[] { "config_backup_antigo1.ini", novoConfig }.Order(), copiasConfig.Order());
     }
 }
