@@ -20,5 +20,6 @@ public class VersionUtilsTests
         Assert.True(VersionUtils.IsDowngrade("1.0.0", " "));
         Assert.True(VersionUtils.IsDowngrade("1.0.0", "0.9.0"));
         Assert.False(VersionUtils.IsDowngrade("1.0.0", "1.0.1"));
+        Assert.False(VersionUtils.IsDowngrade("1.9.0", "1.10.0"));
     }
 }

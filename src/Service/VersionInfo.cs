@@ -46,9 +46,13 @@ namespace PDV_Launcher.Service
             if (string.IsNullOrWhiteSpace(localVersion)) return false;
             if (string.IsNullOrWhiteSpace(remoteVersion)) return true;
 
-            // Retorna True se a ordem alfabética de 'remoteVersion' for menor que 'localVersion'
+            // Retorna True se 'remoteVersion' for menor que 'localVersion', número a número
             // Ex: "0.9.0" < "1.0.0" -> Remote < Local -> True (Downgrade)
-            // Ex: "1.0.1" < "1.0.0" -> False
+            // Ex: "1.0.1" < "1.0.0" -> False; "1.10.0" < "1.9.0" -> False
+            if (Version.TryParse(remoteVersion.Trim(), out var remota) && Version.TryParse(localVersion.Trim(), out var local))
+                return remota < local;
+
+            // Fora do formato numérico, mantém a ordem alfabética
             return string.Compare(remoteVersion.Trim(), localVersion.Trim(), StringComparison.OrdinalIgnoreCase) < 0;
         }
     }
