@@ -39,7 +39,7 @@ namespace PDV_Launcher.Service
                         WindowStyle = ProcessWindowStyle.Hidden
                     };
 
-                    var process = Process.Start(psi);
+                    using var process = Process.Start(psi);
                     process?.WaitForExit();
                 }
                 catch (Exception ex)

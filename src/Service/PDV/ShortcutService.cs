@@ -215,7 +215,8 @@ namespace PDV_Launcher.Service.PDV
             };
             // Waits for PowerShell to exit so the .lnk exists before the caller logs success. A
             // null process is skipped. The exit code is not checked.
-            Process.Start(psi)?.WaitForExit();
+            using var processo = Process.Start(psi);
+            processo?.WaitForExit();
         }
     }
 }
