@@ -7,7 +7,7 @@ namespace PDV_Launcher.Service.Shared
     {
         private static readonly string LogFilePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "laucher_log.txt");
         
-        // <param name="message">A mensagem para escrever no log.</param>
+        /// <param name="message">A mensagem para escrever no log.</param>
         public static void Log(string message)
         {
             try

@@ -112,7 +112,7 @@ namespace PDV_Launcher.Service
 
                 var psi = new ProcessStartInfo
                 {
-                    FileName = updaterExePath, // <--- AQUI: Usa o caminho da Sandbox
+                    FileName = updaterExePath, // Usa o caminho da Sandbox
                     Arguments = args,
                     UseShellExecute = true, // Correto para mostrar/ocultar janelas
                     CreateNoWindow = true,

@@ -5,7 +5,7 @@ namespace PDV_Launcher.Service
 {
     public class VersionInfo
     {
-        // Propriedade para a versão que será lida do arquivo JSON remoto (UrlVersaoRemota).
+        // Propriedade para a versão que será lida do arquivo JSON remoto.
         public string? Version { get; set; }
 
         // Propriedade para a URL de download do novo Launcher.
@@ -25,7 +25,7 @@ namespace PDV_Launcher.Service
         public string? CurrentFolder { get; set; }
     }
 
-    // Classe auxiliar para Version Utils (incluída aqui para contexto, mas geralmente em seu próprio arquivo/namespace)
+    // Classe auxiliar para comparar versões
     public static class VersionUtils
     {
         // Realizar uma comparação de string igual
